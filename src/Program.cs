@@ -80,7 +80,7 @@ namespace NewAttendanceIT
 
         public static DataTable GetSqlDataDaily()
         {
-            string cstr = "Data Source=203.0.113.64,1433\\STARWATCH;initial catalog=StarWatch;user id=<ACCESS_DB_USER>;Password=<ACCESS_DB_PASSWORD>;Integrated Security=false;";
+            string cstr = Environment.GetEnvironmentVariable("STARWATCH") ?? "Data Source=203.0.113.64,1433\\STARWATCH;initial catalog=StarWatch;user id=<ACCESS_DB_USER>;Password=<ACCESS_DB_PASSWORD>;Integrated Security=false;";
             SqlConnection con = new SqlConnection(cstr);
             con.Open();
             string selectQuery = string.Empty;
