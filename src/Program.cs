@@ -16,7 +16,7 @@ namespace NewAttendanceIT
             string eventLink = "";
             string empName = "";
             string empId = "";
-            string eventTime = "";
+            object eventTime = "";
             string eventText = "";
 
             OleDbConnection oConnection = new OleDbConnection(conStr);
@@ -34,9 +34,8 @@ namespace NewAttendanceIT
                 eventLink = row["EVENTLINK"].ToString();
                 empName = row["EMP_NAME"].ToString();
                 empId = row["EMP_ID"].ToString();
-                // EVENTTIME is passed as text in the format of the machine's culture, and the ERP
-                // database has to convert it.
-                eventTime = row["EVENTTIME"].ToString();
+                // EVENTTIME stays a DateTime, bound as a date, not as culture text.
+                eventTime = row["EVENTTIME"];
                 eventText = row["EVENTTEXT"].ToString();
 
                 cmd.CommandText = "insert into daily_access_record_new ";
@@ -87,16 +86,15 @@ namespace NewAttendanceIT
             selectQuery += "select RemsdaqTables.Identifier.HotStamp as Card_Number,RemsdaqTables.Identifier.IdentifierID as EventLink,";
             selectQuery += "RemsdaqTables.IDHolder.Surname + ' ' + RemsdaqTables.IDHolder.FirstName as Emp_Name,RemsdaqTables.IDHolder.Title as Emp_ID ,";
             // Adds 330 minutes (5 h 30 min) to each stored event time, so 02:30 becomes 08:00; the
-            // date filter below still compares the unshifted time, so events near midnight can
-            // fall on a different day than their shifted time shows.
+            // date filter below compares the shifted time too.
             selectQuery += "DATEADD(MINUTE,330,[RemsdaqTables].[FTSEnglish].EventTime) EventTime ,[RemsdaqTables].[FTSEnglish].EventText from RemsdaqTables.Identifier,RemsdaqTables.IDHolder,[RemsdaqTables].[FTSEnglish],[RemsdaqTables].[Event]";
             // The string before this ends right after the last table name with no space, so this
             // part must keep its own separation before "where" for the query to parse.
             selectQuery += "where RemsdaqTables.IDHolder.IDHolderID =RemsdaqTables.Identifier.IDHolderID and RemsdaqTables.Identifier.IdentifierID = RemsdaqTables.Event.IdentifierID and ";
-            // Only EventClass 1 events whose stored date equals the SQL Server's current date are
+            // Only EventClass 1 events whose shifted date equals the SQL Server's current date are
             // read, so a run picks up just the events of that day so far; running twice inserts
             // the same events again.
-            selectQuery += " RemsdaqTables.FTSEnglish.EventID  = RemsdaqTables.Event.EventID and RemsdaqTables.FTSEnglish.EventClass = 1 and convert(date, [RemsdaqTables].[FTSEnglish].EventTime,103) = convert(date,getdate(),103) ";
+            selectQuery += " RemsdaqTables.FTSEnglish.EventID  = RemsdaqTables.Event.EventID and RemsdaqTables.FTSEnglish.EventClass = 1 and convert(date, DATEADD(MINUTE,330,[RemsdaqTables].[FTSEnglish].EventTime),103) = convert(date,getdate(),103) ";
             DataTable dt = new DataTable();
             
             SqlDataAdapter da = new SqlDataAdapter(selectQuery, con);

@@ -51,7 +51,7 @@ namespace System.Data.OleDb
             using (stmt)
             {
                 for (int i = 0; rc == raw.SQLITE_OK && i < Parameters.Count; i++)
-                    rc = raw.sqlite3_bind_text(stmt, i + 1, Parameters[i].ToString());
+                    rc = raw.sqlite3_bind_text(stmt, i + 1, Parameters[i] is DateTime t ? t.ToString("yyyy-MM-dd HH:mm:ss") : Parameters[i].ToString());
                 if (rc != raw.SQLITE_OK || raw.sqlite3_step(stmt) != raw.SQLITE_DONE)
                     throw new Exception(raw.sqlite3_errmsg(db).utf8_to_string());
             }

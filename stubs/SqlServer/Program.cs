@@ -25,7 +25,6 @@ namespace SqlServer
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, 1433);
             listener.Start();
-            Console.WriteLine("Listening on 127.0.0.1:1433");
             while (true)
             {
                 using TcpClient client = listener.AcceptTcpClient();
@@ -75,8 +74,8 @@ namespace SqlServer
                 w.Write((short)reader.FieldCount);
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
-                    // NVARCHAR(4000), nullable, with a real collation.
-                    w.Write(Convert.FromHexString("000000000100E7401F0904D00034"));
+                    // NVARCHAR(4000), nullable, with a real collation; EventTime a DATETIME (days, 1/300 s).
+                    w.Write(Convert.FromHexString(reader.GetName(i) == "EventTime" ? "0000000000003D" : "000000000100E7401F0904D00034"));
                     w.Write((byte)reader.GetName(i).Length);
                     w.Write(reader.GetName(i).ToCharArray());
                 }
@@ -87,6 +86,13 @@ namespace SqlServer
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
                         string value = reader.IsDBNull(i) ? null : reader.GetString(i);
+                        if (reader.GetName(i) == "EventTime")
+                        {
+                            TimeSpan t = DateTime.Parse(value) - new DateTime(1900, 1, 1);
+                            w.Write(t.Days);
+                            w.Write((int)(t.TotalSeconds % 86400 * 300));
+                            continue;
+                        }
                         w.Write((ushort)(value == null ? 0xFFFF : value.Length * 2));
                         w.Write((value ?? "").ToCharArray());
                     }

@@ -9,5 +9,5 @@ INSERT INTO RemsdaqTables.Event VALUES (101, 11), (102, 12), (103, 11), (104, 12
 INSERT INTO RemsdaqTables.FTSEnglish VALUES
   (101, 1, date('now','localtime') || ' 02:30:00', 'Access Granted'),
   (102, 1, date('now','localtime') || ' 09:15:00', 'Access Granted'),
-  (103, 1, date('now','localtime','-1 day') || ' 10:00:00', 'Access Granted'),
+  (103, 1, date('now','localtime') || ' 20:00:00', 'Access Granted'),
   (104, 2, date('now','localtime') || ' 11:00:00', 'Door Forced');
